@@ -137,18 +137,18 @@ namespace CornJob {
         /// i is the row in Urls and Times that PrintRequest marks as the one that last answered.
         /// </summary>
         public static void sendRequest(int i, string url, int time, List<string> Urls, List<int> Times) {
-            try {
-                // One WebClient is reused for every call this thread makes.
-                WebClient client = new WebClient();
-                while(true) {
+            // One WebClient is reused for every call this thread makes.
+            WebClient client = new WebClient();
+            while(true) {
+                try {
                     // The wait comes before the request, so the first call happens one full
-                    // interval after start.
+                    // interval after start, and a failed call is tried again one interval later.
                     Thread.Sleep(time);
                     string response = client.DownloadString(url);
                     PrintRequest(i, response, Urls, Times);
+                } catch {
+                    Console.WriteLine("Erorr(dont get data)");
                 }
-            } catch {
-                Console.WriteLine("Erorr(dont get data)");
             }
         }
 

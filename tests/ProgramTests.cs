@@ -14,8 +14,8 @@ namespace CornJob.Tests {
         readonly StringWriter output = new StringWriter();
         readonly TextWriter screen;
         readonly HttpListener listener = new HttpListener();
-        readonly Dictionary<string, int> hits = new Dictionary<string, int>();
         readonly string url;
+        volatile bool stopped;
 
         public ProgramTests() {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -28,30 +28,24 @@ namespace CornJob.Tests {
             Console.SetOut(screen);
         }
 
-        // Answers each path with its reply and any other path with 404, counting the calls.
+        // Answers each path with its reply and any other path with 404, until the test ends.
         void Serve(Dictionary<string, string> replies) {
             new Thread(delegate () {
-                try {
-                    while(true) {
-                        HttpListenerContext context = listener.GetContext();
-                        string path = context.Request.Url.AbsolutePath;
-                        lock(hits) hits[path] = Hits(path) + 1;
-                        if(replies.TryGetValue(path, out string reply)) {
-                            byte[] body = System.Text.Encoding.UTF8.GetBytes(reply);
-                            context.Response.OutputStream.Write(body, 0, body.Length);
-                        } else {
-                            context.Response.StatusCode = 404;
-                        }
-                        context.Response.Close();
+                while(!stopped) {
+                    HttpListenerContext context = listener.GetContext();
+                    string reply;
+                    lock(replies) replies.TryGetValue(context.Request.Url.AbsolutePath, out reply);
+                    if(stopped) {
+                        break;
+                    } else if(reply != null) {
+                        byte[] body = System.Text.Encoding.UTF8.GetBytes(reply);
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    } else {
+                        context.Response.StatusCode = 404;
                     }
-                } catch(Exception) {
-                    // The listener was stopped.
+                    context.Response.Close();
                 }
             }) { IsBackground = true }.Start();
-        }
-
-        int Hits(string path) {
-            lock(hits) return hits.TryGetValue(path, out int n) ? n : 0;
         }
 
         // Runs the program's own entry point with these config rows, from a temp folder.
@@ -77,8 +71,9 @@ namespace CornJob.Tests {
         }
 
         public void Dispose() {
-            // Main's threads are foreground: with the server gone each one fails once and ends.
-            listener.Stop();
+            // Main's threads poll until the process ends. The listener stays open and answers
+            // no more, so each one waits on its request and writes nothing into the next test.
+            stopped = true;
             Thread.Sleep(500);
         }
 
@@ -104,15 +99,14 @@ namespace CornJob.Tests {
         }
 
         [Fact]
-        public void FailurePrintsAnErrorAndEndsOnlyThatRowsThread() {
-            Serve(new Dictionary<string, string> { ["/a"] = "reply a" });
-            Start("50 " + url + "a", "50 " + url + "missing");
+        public void FailurePrintsAnErrorAndTheRowIsPolledAgain() {
+            Dictionary<string, string> replies = new Dictionary<string, string> { ["/a"] = "reply a" };
+            Serve(replies);
+            Start("50 " + url + "a", "50 " + url + "b");
 
             Assert.True(Shows("Erorr(dont get data)"));
-            int answered = Hits("/a");
-            Thread.Sleep(500);
-            Assert.Equal(1, Hits("/missing"));
-            Assert.True(Hits("/a") > answered);
+            lock(replies) replies["/b"] = "reply b";
+            Assert.True(Shows("\t " + url + "a Every 50 Ms\nRecived  " + url + "b Every 50 Ms\n\n\treply b\n"));
         }
     }
 }
