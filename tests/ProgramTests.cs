@@ -31,7 +31,7 @@ namespace CornJob.Tests {
         // Answers each path with its reply and any other path with 404, until the test ends.
         void Serve(Dictionary<string, string> replies) {
             new Thread(delegate () {
-                while(!stopped) {
+                while(true) {
                     HttpListenerContext context = listener.GetContext();
                     string reply;
                     lock(replies) replies.TryGetValue(context.Request.Url.AbsolutePath, out reply);
