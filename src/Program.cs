@@ -11,15 +11,15 @@ namespace CornJob {
             List<string> Urls = new List<string>();
             Console.WriteLine("Service Runing :)");
             Console.WriteLine();
-            foreach(string str in System.IO.File.ReadAllLines("CornJob Config.txt")) {
+            foreach(string line in System.IO.File.ReadAllLines("CornJob Config.txt")) {
                 // The interval is the text before the first space, read as milliseconds. A line
                 // with no space makes IndexOf return -1, Substring throws, and the program stops
                 // before any thread starts.
-                int ss = int.Parse(str.Substring(0, str.IndexOf(" ")));
-                Times.Add(ss);
-                string sst = str.Substring(str.LastIndexOf(" "), str.Length - str.LastIndexOf(" "));
-                Urls.Add(sst);
-                Console.WriteLine("\t"+ sst + " Every " + ss + " Ms");
+                int time = int.Parse(line.Substring(0, line.IndexOf(" ")));
+                Times.Add(time);
+                string url = line.Substring(line.LastIndexOf(" "), line.Length - line.LastIndexOf(" "));
+                Urls.Add(url);
+                Console.WriteLine("\t"+ url + " Every " + time + " Ms");
             }
             // Each block starts one thread for one line, so only the first 21 lines are polled.
             // Each index is a literal, so every delegate keeps its own row.
